@@ -23,7 +23,6 @@ namespace Telerik.DataAccess.AspnetProviders {
     using System.IO;
 
     using Nolics.ORMapper.Base;
-    using Nolics.ORMapper.Base.ManagerHelper;
 
     using Telerik.DataAccess;
 

@@ -8,8 +8,6 @@ namespace Telerik.DataAccess.AspnetProviders {
     using System.Web.Security;
 
     using Nolics.ORMapper.Base;
-    using Nolics.ORMapper.Base.ManagerHelper;
-    using Nolics.Meta;
 
     using System.Data.Common;
 

@@ -2,9 +2,7 @@ using System;
 using System.ComponentModel;
 using Nolics.ORMapper.Base;
 using Nolics.ORMapper.Base.Generator;
-using Nolics.ORMapper.Query.Generator;
 using Nolics.ORMapper.Collection;
-using Nolics.ORMapper.Join;
 using Telerik.DataAccess.AspnetProviders;
 
 

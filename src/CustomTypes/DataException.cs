@@ -2,9 +2,7 @@ using System;
 
 using Nolics.ORMapper.Base;
 using Nolics.ORMapper.Base.Generator;
-using Nolics.ORMapper.Query.Generator;
 using Nolics.ORMapper.Collection;
-using Nolics.ORMapper.Join;
 
 namespace Telerik.DataAccess.CustomTypes
 {

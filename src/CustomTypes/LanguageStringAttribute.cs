@@ -6,9 +6,7 @@ using System.Globalization;
 
 using Nolics.ORMapper.Base;
 using Nolics.ORMapper.Base.Generator;
-using Nolics.ORMapper.Query.Generator;
 using Nolics.ORMapper.Collection;
-using Nolics.ORMapper.Join;
 
 namespace Telerik.DataAccess.CustomTypes
 {

@@ -3,9 +3,7 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using System.Runtime.CompilerServices;
 using Nolics.ORMapper.Base;
-using Nolics.ORMapper.Base.Design;
 using Nolics.ORMapper.Base.Designer;
-using Nolics.ORMapper.Base.Support;
 namespace Telerik.DataAccess.Private
 {
 	/// <summary>

@@ -88,4 +88,30 @@ namespace Telerik.DataAccess.Providers
             }
         }
     }
+
+    #region Extended Oracle builder
+    /// <summary>
+    /// Oracle builder that also gives the number of all rows matching the query, as
+    /// ExtendedSql2005Builder does for SQL Server.
+    /// </summary>
+    public class ExtendedOracleBuilder : OracleStmtBuilder
+    {
+        public ExtendedOracleBuilder(ExtendedOracleProvider provider, Connection con)
+            : base(provider, con)
+        {
+        }
+
+        /// <summary>
+        /// Runs the query without a row limit and counts its rows into totalCount; all of them are
+        /// returned, and the provider's ParseResult takes the page out of them.
+        /// </summary>
+        public virtual IDataReader ExecuteQuery(SQLBlockBuilder.StmtContext context, DataRow queryData, int maxRows, string group, out int totalCount)
+        {
+            DataTable rows = new DataTable();
+            rows.Load(ExecuteQuery(context, queryData, 0, group));
+            totalCount = rows.Rows.Count;
+            return rows.CreateDataReader();
+        }
+    }
+    #endregion
 }
