@@ -1,7 +1,6 @@
 namespace Telerik.DataAccess.AspnetProviders {
     using System;
     using System.IO;
-    using System.Web.Hosting;
 
     /// <summary>
     /// Parameter checks and defaults shared by the providers, following the rules of the ASP.NET
@@ -33,10 +32,12 @@ namespace Telerik.DataAccess.AspnetProviders {
 
         /// <summary>
         /// The web application's virtual path, or outside a web application the name of the running
-        /// program without its extension; "/" when neither is known.
+        /// program without its extension; "/" when neither is known. The path is read from the data
+        /// that ASP.NET gives the application domain, since touching its hosting environment
+        /// outside a web application replaces the configuration that the providers read.
         /// </summary>
         internal static string GetDefaultAppName() {
-            string appName = HostingEnvironment.ApplicationVirtualPath;
+            string appName = AppDomain.CurrentDomain.GetData(".appVPath") as string;
             if (String.IsNullOrEmpty(appName))
                 appName = Path.GetFileNameWithoutExtension(AppDomain.CurrentDomain.FriendlyName);
             return String.IsNullOrEmpty(appName) ? "/" : appName;

@@ -140,7 +140,7 @@ namespace Telerik.DataAccess.AspnetProviders {
             }
 
             ArrayList users = new ArrayList();
-            IList<UsersInRole> uirList = Application.FindUsersInRole(roleName, usernameToMatch);
+            IList<UsersInRole> uirList = Application.FindUsersInRole(usernameToMatch, roleName);
             foreach (UsersInRole r in uirList) {
                 users.Add(r.User_lnk.UserName);
             }
