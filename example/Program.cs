@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Web.Profile;
 using System.Web.Security;
 using Nolics.ORMapper.Base;
 using Telerik.DataAccess.AspnetProviders;
@@ -9,7 +11,7 @@ namespace Telerik.DataAccess.Example
 {
     /// <summary>
     /// A console host that uses the providers registered in App.config as a web application would,
-    /// through System.Web's own Roles class.
+    /// through System.Web's own Roles, ProfileBase and ProfileManager classes.
     /// </summary>
     public static class Program
     {
@@ -62,6 +64,41 @@ namespace Telerik.DataAccess.Example
             for (int i = 0; i < users.Count; i++)
                 page[i] = users[i].UserName;
             Print("PagingQuery<User> page 1 of size 2, total " + total, page);
+
+            SaveProfile("ann", "Annie", 31, true, 4.5, new DateTime(1995, 5, 17));
+            SaveProfile("anna", "Anna", 27, false, 5, new DateTime(1999, 9, 9));
+            SaveProfile("bob", "Bobby", 42, false, 3.25, new DateTime(1984, 1, 2));
+            ProfileBase ann = ProfileBase.Create("ann", true);
+            Console.WriteLine("Profile of ann: " + string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}, {4:yyyy-MM-dd}",
+                ann["Nickname"], ann["Age"], ann["Newsletter"], ann["Rating"], ann["Birthday"]));
+            int totalProfiles;
+            PrintProfiles("GetAllProfiles", ProfileManager.GetAllProfiles(ProfileAuthenticationOption.All));
+            PrintProfiles("FindProfilesByUserName(an%), page 2 of size 1",
+                ProfileManager.FindProfilesByUserName(ProfileAuthenticationOption.All, "an%", 1, 1, out totalProfiles));
+            Console.WriteLine("  of " + totalProfiles);
+            Console.WriteLine("DeleteProfiles(ann, carl): " + ProfileManager.DeleteProfiles(new[] { "ann", "carl" }));
+            Console.WriteLine("DeleteProfiles(all that are left): " + ProfileManager.DeleteProfiles(ProfileManager.GetAllProfiles(ProfileAuthenticationOption.All)));
+            PrintProfiles("GetAllProfiles", ProfileManager.GetAllProfiles(ProfileAuthenticationOption.All));
+        }
+
+        private static void SaveProfile(string userName, string nickname, int age, bool newsletter, double rating, DateTime birthday)
+        {
+            ProfileBase profile = ProfileBase.Create(userName, true);
+            profile["Nickname"] = nickname;
+            profile["Age"] = age;
+            profile["Newsletter"] = newsletter;
+            profile["Rating"] = rating;
+            profile["Birthday"] = birthday;
+            profile.Save();
+        }
+
+        private static void PrintProfiles(string what, ProfileInfoCollection profiles)
+        {
+            string[] names = new string[profiles.Count];
+            int i = 0;
+            foreach (ProfileInfo profile in profiles)
+                names[i++] = profile.UserName;
+            Print(what, names);
         }
 
         private static void Print(string what, string[] values)

@@ -15,17 +15,8 @@ namespace Telerik.DataAccess.Tests
         {
             NolicsHelper.UpgradeDatabase(db.Provider);
             Application app = Application.GetApplication(appName, db.Provider);
+            Dictionary<string, User> byName = TempDatabase.AddUsers(app, users);
             Transaction tran = new Transaction();
-            Dictionary<string, User> byName = new Dictionary<string, User>();
-            foreach (string name in users)
-            {
-                User user = new User(app, name.TrimStart('~'), Guid.Empty);
-                user.IsAnonymous = name.StartsWith("~");
-                user.Password = "secret";
-                user.PasswordSalt = "salt";
-                tran.Create(user, db.Provider);
-                byName[user.UserName] = user;
-            }
             foreach (string[] role in roles)
             {
                 Role created = new Role(app, role[0]);

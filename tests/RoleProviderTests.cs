@@ -29,20 +29,6 @@ namespace Telerik.DataAccess.Tests
             return (TelerikRoleProvider)Load(typeof(TelerikRoleProvider), attributes);
         }
 
-        /// <summary>Stores users of the provider's application, as a membership provider would.</summary>
-        internal static void AddUsers(Application app, params string[] names)
-        {
-            Transaction tran = new Transaction();
-            foreach (string name in names)
-            {
-                User user = new User(app, name, Guid.Empty);
-                user.Password = "secret";
-                user.PasswordSalt = "salt";
-                tran.Create(user);
-            }
-            tran.Commit();
-        }
-
         [Fact]
         public void RolesAreCreatedListedAndDeleted()
         {
@@ -62,7 +48,7 @@ namespace Telerik.DataAccess.Tests
         public void UsersAreAddedToRolesAndRemoved()
         {
             TelerikRoleProvider roles = NewProvider();
-            AddUsers(roles.Application, "ann", "anna", "bob");
+            TempDatabase.AddUsers(roles.Application, "ann", "anna", "bob");
             roles.CreateRole("Editors");
             roles.CreateRole("Admins");
             roles.AddUsersToRoles(new[] { "ann", "anna", "bob" }, new[] { "Editors" });
@@ -96,7 +82,7 @@ namespace Telerik.DataAccess.Tests
         public void RoleErrorsAreRefused()
         {
             TelerikRoleProvider roles = NewProvider();
-            AddUsers(roles.Application, "ann");
+            TempDatabase.AddUsers(roles.Application, "ann");
             roles.CreateRole("Editors");
             roles.AddUsersToRoles(new[] { "ann" }, new[] { "Editors" });
 

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Nolics.ORMapper.Base;
 using Nolics.ORMapper.DataProviders;
+using Telerik.DataAccess.AspnetProviders;
 
 namespace Telerik.DataAccess.Tests
 {
@@ -25,6 +27,27 @@ namespace Telerik.DataAccess.Tests
 
         public string FilePath { get; private set; }
         public SQLDataProvider Provider { get; private set; }
+
+        /// <summary>
+        /// Stores users of the application on the active provider, as a membership provider would;
+        /// a name with a leading '~' makes an anonymous user.
+        /// </summary>
+        public static Dictionary<string, User> AddUsers(Application app, params string[] names)
+        {
+            Dictionary<string, User> users = new Dictionary<string, User>();
+            Transaction tran = new Transaction();
+            foreach (string name in names)
+            {
+                User user = new User(app, name.TrimStart('~'), Guid.Empty);
+                user.IsAnonymous = name.StartsWith("~");
+                user.Password = "secret";
+                user.PasswordSalt = "salt";
+                tran.Create(user);
+                users[user.UserName] = user;
+            }
+            tran.Commit();
+            return users;
+        }
 
         public void Dispose()
         {

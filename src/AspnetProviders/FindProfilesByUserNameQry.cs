@@ -17,7 +17,7 @@ namespace Telerik.DataAccess.AspnetProviders
 		/// </summary>
 		private System.Guid _fld__Application;
 		private string _fld__Username;
-		private System.Boolean _fld__IsAnonymous;
+		private System.Boolean? _fld__IsAnonymous;
 		private System.DateTime _fld__ActivityDate;	
 
 		/// <summary>
@@ -56,7 +56,7 @@ namespace Telerik.DataAccess.AspnetProviders
 		[BooleanValue()]
 		public virtual System.Boolean IsAnonymous
 		{
-			get { return this._fld__IsAnonymous; }
+			get { return this._fld__IsAnonymous.GetValueOrDefault(); }
 			set { this._fld__IsAnonymous = value; }
 		}
 		
@@ -81,7 +81,7 @@ namespace Telerik.DataAccess.AspnetProviders
 			// The same value is sent as both current and original, because parameters have no
 			// original value to compare against.
 			serInfo.SetValue("Username", this, _fld__Username, _fld__Username, typeof(System.String));
-			serInfo.SetValue("IsAnonymous", this, BooleanValueAttribute.SaveAsBool(_fld__IsAnonymous), BooleanValueAttribute.SaveAsBool(_fld__IsAnonymous), typeof(System.Boolean));
+			serInfo.SetValue("IsAnonymous", this, _fld__IsAnonymous.HasValue ? BooleanValueAttribute.SaveAsBool(_fld__IsAnonymous.Value) : null, _fld__IsAnonymous.HasValue ? BooleanValueAttribute.SaveAsBool(_fld__IsAnonymous.Value) : null, typeof(System.Boolean));
 			serInfo.SetValue("ActivityDate", this, DateValueAttribute.ValueToDS(_fld__ActivityDate), DateValueAttribute.ValueToDS(_fld__ActivityDate), typeof(System.DateTime));
 		}
 		

@@ -16,7 +16,7 @@ namespace Telerik.DataAccess.AspnetProviders
 		/// conditions.
 		/// </summary>
 		private System.Guid _fld__Application;
-		private System.Boolean _fld__IsAnonymous;
+		private System.Boolean? _fld__IsAnonymous;
 		private System.DateTime _fld__ActivityDate;	
 
 		/// <summary>
@@ -44,7 +44,7 @@ namespace Telerik.DataAccess.AspnetProviders
 		[BooleanValue()]
 		public virtual System.Boolean IsAnonymous
 		{
-			get { return this._fld__IsAnonymous; }
+			get { return this._fld__IsAnonymous.GetValueOrDefault(); }
 			set { this._fld__IsAnonymous = value; }
 		}
 		
@@ -66,9 +66,9 @@ namespace Telerik.DataAccess.AspnetProviders
 		{
 			base.nn_SaveQueryData (serInfo);
 			serInfo.SetValue("Application", this, GuidValueAttribute.ValueToDS(_fld__Application), GuidValueAttribute.ValueToDS(_fld__Application), typeof(System.Guid));
-			// The boolean is converted through SaveAsBool before it is handed to the stored
-			// procedure.
-			serInfo.SetValue("IsAnonymous", this, BooleanValueAttribute.SaveAsBool(_fld__IsAnonymous), BooleanValueAttribute.SaveAsBool(_fld__IsAnonymous), typeof(System.Boolean));
+			// An IsAnonymous left unset goes as null, which leaves its optional condition out; a set
+			// one is converted through SaveAsBool.
+			serInfo.SetValue("IsAnonymous", this, _fld__IsAnonymous.HasValue ? BooleanValueAttribute.SaveAsBool(_fld__IsAnonymous.Value) : null, _fld__IsAnonymous.HasValue ? BooleanValueAttribute.SaveAsBool(_fld__IsAnonymous.Value) : null, typeof(System.Boolean));
 			serInfo.SetValue("ActivityDate", this, DateValueAttribute.ValueToDS(_fld__ActivityDate), DateValueAttribute.ValueToDS(_fld__ActivityDate), typeof(System.DateTime));
 		}
 		
