@@ -1,10 +1,13 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Web.Profile;
 using System.Web.Security;
 using Nolics.ORMapper.Base;
+using Telerik.Caching;
 using Telerik.DataAccess.AspnetProviders;
+using Telerik.DataAccess.Configuration;
 using Telerik.DataAccess.Providers;
 
 namespace Telerik.DataAccess.Example
@@ -79,6 +82,23 @@ namespace Telerik.DataAccess.Example
             Console.WriteLine("DeleteProfiles(ann, carl): " + ProfileManager.DeleteProfiles(new[] { "ann", "carl" }));
             Console.WriteLine("DeleteProfiles(all that are left): " + ProfileManager.DeleteProfiles(ProfileManager.GetAllProfiles(ProfileAuthenticationOption.All)));
             PrintProfiles("GetAllProfiles", ProfileManager.GetAllProfiles(ProfileAuthenticationOption.All));
+
+            // The cache framework's part: two servers' handlers on the one database of the
+            // cacheDependency settings.
+            CacheDependencyElement cache = ConfigHelper.Handler.CacheDependency;
+            if (cache.Mode == CacheDependancyMode.InDatabase)
+            {
+                DatabaseCacheDependencyHandler serverA = new DatabaseCacheDependencyHandler(cache.CheckExpriredInterval, cache.ConnectionStringName);
+                DatabaseCacheDependencyHandler serverB = new DatabaseCacheDependencyHandler(cache.CheckExpriredInterval, cache.ConnectionStringName);
+                serverA.LocalCacheNotified += delegate(object sender, ExecutedEventArgs e) { Console.WriteLine("Server A's cache hears: " + e.CommandName + " " + e.ItemType.Name + " " + e.ItemID); };
+                serverB.LocalCacheNotified += delegate(object sender, ExecutedEventArgs e) { Console.WriteLine("Server B's cache hears: " + e.CommandName + " " + e.ItemType.Name + " " + e.ItemID); };
+                serverB.CustomEvent += delegate(object sender, EventArgs e) { Console.WriteLine("Server B's CustomEvent: " + ((ExecutedEventArgs)e).CommandName); };
+
+                serverA.Notifying(1, Roles.Provider, new ExecutedEventArgs("Deleted", Guid.NewGuid(), typeof(Role)));
+                Thread.Sleep(3 * cache.CheckExpriredInterval);
+                serverA.NotifyCustomEvent(2, "MenusChanged", Guid.NewGuid(), typeof(Role).FullName);
+                Thread.Sleep(3 * cache.CheckExpriredInterval);
+            }
         }
 
         private static void SaveProfile(string userName, string nickname, int age, bool newsletter, double rating, DateTime birthday)

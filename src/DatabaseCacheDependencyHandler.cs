@@ -89,12 +89,17 @@ namespace Telerik.DataAccess
             this.lastCheck = DateTime.UtcNow;
             foreach (PersistedCacheDependency dep in persister)
             {
-                // Custom events are saved to the table but are not sent back through Notify here.
+                // Custom events are saved to the table but are not sent back through Notify here;
+                // they go to the CustomEvent subscribers instead.
                 if (!dep.IsCustomEvent)
                 {
                     // Type.GetType is called without throwing, so an unresolved type name is
                     // passed on as null.
                     Notify(dep.EventHash, null, new ExecutedEventArgs(dep.EventName, dep.ObjectID, Type.GetType(dep.ObjectType, false)));
+                }
+                else if (h != null)
+                {
+                    h(this, new ExecutedEventArgs(dep.EventName, dep.ObjectID, Type.GetType(dep.ObjectType, false)));
                 }
             }
         }
