@@ -1,13 +1,18 @@
 using System;
+using System.CodeDom;
+using System.CodeDom.Compiler;
 using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Web.Profile;
 using System.Web.Security;
+using Microsoft.CSharp;
 using Nolics.ORMapper.Base;
+using Nolics.ORMapper.Base.Generator;
 using Telerik.Caching;
 using Telerik.DataAccess.AspnetProviders;
 using Telerik.DataAccess.Configuration;
+using Telerik.DataAccess.CustomTypes;
 using Telerik.DataAccess.Providers;
 
 namespace Telerik.DataAccess.Example
@@ -18,6 +23,13 @@ namespace Telerik.DataAccess.Example
     /// </summary>
     public static class Program
     {
+        /// <summary>A class with a localized property, as the code generator would see it.</summary>
+        private class Article
+        {
+            [LocalizedPropertyValue]
+            public string Title { get; set; }
+        }
+
         public static void Main()
         {
             // Each run starts on a new database (the file that App.config's connection names).
@@ -99,6 +111,18 @@ namespace Telerik.DataAccess.Example
                 serverA.NotifyCustomEvent(2, "MenusChanged", Guid.NewGuid(), typeof(Role).FullName);
                 Thread.Sleep(3 * cache.CheckExpriredInterval);
             }
+
+            // The code generator's part: it hands the phases of the Title property to the
+            // generator of its attribute, which adds the localized accessors.
+            CodeMemberProperty title = new CodeMemberProperty();
+            title.Name = "Title";
+            title.Type = new CodeTypeReference(typeof(string));
+            title.Attributes = MemberAttributes.Public;
+            PropertyGenerator generator = FieldValueAttribute.GetValueType(typeof(Article), "Title").PropertyGenerator();
+            generator.InitializePhase(new BeforeReturnValue(title), null);
+            generator.InitializePhase(new BeforeSetValue(title), null);
+            Console.WriteLine("Generated localized property:");
+            new CSharpCodeProvider().GenerateCodeFromMember(title, Console.Out, new CodeGeneratorOptions());
         }
 
         private static void SaveProfile(string userName, string nickname, int age, bool newsletter, double rating, DateTime birthday)

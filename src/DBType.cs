@@ -25,7 +25,7 @@ namespace Telerik.DataAccess
 		{
 		}
 
-		public ProviderDatabaseUpgradeException(string providerName, string providerType) : base(null)
+		public ProviderDatabaseUpgradeException(string providerName, string providerType) : base(string.Empty)
 		{
 			this.providerName = providerName;
 			this.providerType = providerType;
