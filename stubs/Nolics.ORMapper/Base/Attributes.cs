@@ -43,10 +43,8 @@ namespace Nolics.ORMapper.Base
     {
         public NControlPropertyAttribute(NControlPropertyTypes type)
         {
-            Type = type;
         }
 
-        public NControlPropertyTypes Type { get; private set; }
         public int Ordinal { get; set; }
     }
 

@@ -68,10 +68,7 @@ namespace Nolics.ORMapper.Base
         public NolnetException(string code, string format, params object[] args)
             : base(args == null || args.Length == 0 ? format : string.Format(format, args))
         {
-            Code = code;
         }
-
-        public string Code { get; private set; }
     }
 
     /// <summary>A string longer than its column allows.</summary>

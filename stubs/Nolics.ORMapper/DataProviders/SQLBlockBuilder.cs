@@ -20,13 +20,11 @@ namespace Nolics.ORMapper.DataProviders
             From = from;
             Info = info;
             Link = link;
-            Up = up;
         }
 
         public OdbClassInfo From { get; private set; }
         public OdbClassInfo Info { get; private set; }
         public LinkToAttribute Link { get; private set; }
-        public bool Up { get; private set; }
     }
 
     /// <summary>The tables of a SELECT; the first is the queried class, the nth has the alias tn.</summary>
@@ -47,19 +45,12 @@ namespace Nolics.ORMapper.DataProviders
         ExecuteQueryCommand
     }
 
-    /// <summary>Describes a statement about to run.</summary>
+    /// <summary>Describes a statement about to run; nothing here listens for statements.</summary>
     public class SQLCommandEventArgs : EventArgs
     {
         public SQLCommandEventArgs(SQLCommandTypes type, IDbCommand command, OdbQueryInfo queryInfo)
         {
-            Type = type;
-            Command = command;
-            QueryInfo = queryInfo;
         }
-
-        public SQLCommandTypes Type { get; private set; }
-        public IDbCommand Command { get; private set; }
-        public OdbQueryInfo QueryInfo { get; private set; }
     }
 
     /// <summary>

@@ -28,10 +28,8 @@ namespace Nolics.ORMapper.DataProviders
 
         protected SQLDataProvider(string connectionName)
         {
-            Name = connectionName;
         }
 
-        public string Name { get; private set; }
         public string ConnectionString { get; set; }
         public bool UseConnectionsPooling { get; set; }
 

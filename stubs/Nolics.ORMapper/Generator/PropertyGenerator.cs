@@ -56,10 +56,7 @@ namespace Nolics.ORMapper.Base.Generator
         public PropertyGen(FieldValueAttribute attribute, Type propertyType)
         {
             this.attribute = attribute;
-            PropertyType = propertyType;
         }
-
-        public Type PropertyType { get; private set; }
 
         /// <summary>The name of a generated member of the property, such as "_fld__Title" for "_fld".</summary>
         protected string MakeName(string prefix)
@@ -74,9 +71,6 @@ namespace Nolics.ORMapper.Base.Generator
         public PropertyGenVT(FieldValueAttribute attribute, Type propertyType, bool nullable)
             : base(attribute, propertyType)
         {
-            Nullable = nullable;
         }
-
-        public bool Nullable { get; private set; }
     }
 }
