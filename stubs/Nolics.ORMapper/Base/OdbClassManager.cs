@@ -114,6 +114,7 @@ namespace Nolics.ORMapper.Base
         {
             internal OdbClassInfo parent;
             private List<KeyValuePair<string, Type>> columns;
+            private string[] keyColumns;
 
             internal OdbClassInfo(Type type, string tableName)
             {
@@ -160,6 +161,8 @@ namespace Nolics.ORMapper.Base
             {
                 get
                 {
+                    if (keyColumns != null)
+                        return keyColumns;
                     Type keyType = ActualClass.GetNestedType("PrimaryKey");
                     foreach (ConstructorInfo ci in keyType.GetConstructors())
                     {
@@ -169,7 +172,7 @@ namespace Nolics.ORMapper.Base
                             string[] keys = new string[ps.Length - 1];
                             for (int i = 1; i < ps.Length; i++)
                                 keys[i - 1] = FieldValueAttribute.GetValueType(ActualClass, ps[i].Name.Substring(3)).Column;
-                            return keys;
+                            return keyColumns = keys;
                         }
                     }
                     throw new NolnetException("errNoKey", "{0} has no primary key.", ActualClass.FullName);
