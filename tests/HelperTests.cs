@@ -157,13 +157,13 @@ namespace Telerik.DataAccess.Tests
         }
 
         [Fact]
-        public void UpgradeExceptionNamesTheProvider()
+        public void UpgradeExceptionGivesTheResourceText()
         {
             NamedProvider provider = new NamedProvider();
             provider.Initialize("Roles", new NameValueCollection());
             string message = new ProviderDatabaseUpgradeException(provider).Message;
-            Assert.Equal(string.Format(Messages.ProviderDatabaseUpgradeException, "Roles", typeof(NamedProvider).ToString()), message);
-            Assert.Contains("Roles", message);
+            Assert.Equal(Messages.ProviderDatabaseUpgradeException, message);
+            Assert.DoesNotContain("Exception of type", message);
             Assert.Equal("given", new ProviderDatabaseUpgradeException("given").Message);
         }
 
