@@ -202,7 +202,7 @@ namespace Nolics.ORMapper.DataProviders
                         else if (state == OdbObjectStates.Deleted)
                             command.CommandText = "DELETE FROM " + Q(info.TableName) + KeyWhere(info, save, command);
                         else if (names.Count > 0)
-                            command.CommandText = "UPDATE " + Q(info.TableName) + " SET " + Assignments(names) + KeyWhere(info, save, command);
+                            command.CommandText = "UPDATE " + Q(info.TableName) + " SET " + Assignments(names, "@v", ", ") + KeyWhere(info, save, command);
                         else
                             continue;
                         command.ExecuteNonQuery();
@@ -282,18 +282,16 @@ namespace Nolics.ORMapper.DataProviders
             string[] keys = info.KeyColumns;
             for (int i = 0; i < keys.Length; i++)
                 command.Parameters.Add(new SqliteParameter("@k" + i, ToDb(save.Value(keys[i], true))));
-            string[] assigned = new string[keys.Length];
-            for (int i = 0; i < keys.Length; i++)
-                assigned[i] = Q(keys[i]) + " = @k" + i;
-            return " WHERE " + string.Join(" AND ", assigned);
+            return " WHERE " + Assignments(keys, "@k", " AND ");
         }
 
-        private static string Assignments(List<string> names)
+        /// <summary>Each column set to its parameter (prefix and the column's place), joined by separator.</summary>
+        private static string Assignments(IList<string> names, string prefix, string separator)
         {
             string[] assigned = new string[names.Count];
             for (int i = 0; i < names.Count; i++)
-                assigned[i] = Q(names[i]) + " = @v" + i;
-            return string.Join(", ", assigned);
+                assigned[i] = Q(names[i]) + " = " + prefix + i;
+            return string.Join(separator, assigned);
         }
 
         private static string Placeholders(string prefix, int count)
