@@ -23,7 +23,7 @@ namespace Telerik.DataAccess.AspnetProviders
 		{
 		}
 	
-				[QueryCondition(QueryCondition.Equals, ConditionField="ApplicationId")]
+				[QueryCondition(QueryCondition.Equal, ConditionField="ApplicationId")]
 				[GuidValue]
 		public virtual Guid Application
 		{

@@ -28,7 +28,7 @@ namespace Telerik.DataAccess.AspnetProviders
 				/// Filters through the User link on its application id, so only memberships of that
 				/// application's users come back.
 				/// </summary>
-				[QueryCondition(QueryCondition.Equals, ConditionField="User_lnk.ApplicationId")]
+				[QueryCondition(QueryCondition.Equal, ConditionField="User_lnk.ApplicationId")]
 				[GuidValue]
 		public virtual Guid Application
 		{
@@ -43,7 +43,7 @@ namespace Telerik.DataAccess.AspnetProviders
 				/// <summary>
 				/// Equality on the lowered role name; pass the name lowered.
 				/// </summary>
-				[QueryCondition(QueryCondition.Equals, ConditionField="Role_lnk.LoweredRoleName")]
+				[QueryCondition(QueryCondition.Equal, ConditionField="Role_lnk.LoweredRoleName")]
 				[StringValue(Length=250)]
 		public virtual string RoleName
 		{

@@ -27,7 +27,7 @@ namespace Telerik.DataAccess.AspnetProviders
 		{
 		}
 	
-				[QueryCondition(QueryCondition.Equals, ConditionField="ApplicationId")]
+				[QueryCondition(QueryCondition.Equal, ConditionField="ApplicationId")]
 				[GuidValue]
 		public virtual Guid Application
 		{
@@ -43,7 +43,7 @@ namespace Telerik.DataAccess.AspnetProviders
 				/// Compared for equality against the lowered name column, so callers should pass
 				/// the name already lowered or it will not match.
 				/// </summary>
-				[QueryCondition(QueryCondition.Equals, ConditionField="LoweredUserName")]
+				[QueryCondition(QueryCondition.Equal, ConditionField="LoweredUserName")]
 				[StringValue(Length=250)]
 		public virtual string UserName
 		{

@@ -287,6 +287,7 @@ namespace Telerik.DataAccess.AspnetProviders
 		/// <summary>Constructs new object.</summary>
 		public Profile(global::System.Guid userId)
 		{
+			OdbClassHelper.ContructClass(this);
 			// This goes through the property setter, so the assignment is checked and change
 			// notification plus the foreign key update both run.
 			this.UserId = userId;

@@ -38,6 +38,7 @@ namespace Telerik.DataAccess.AspnetProviders {
         /// </summary>
         public Role(Application app, string roleName)
         {
+            OdbClassHelper.ContructClass(this);
             this.RoleId = Guid.NewGuid();
             this.Application = app;
             this.RoleName = roleName;

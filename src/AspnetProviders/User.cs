@@ -770,9 +770,6 @@ namespace Telerik.DataAccess.AspnetProviders
 			serInfo.SetValue("PasswordFormat", this,
                 (int)_fld__PasswordFormat,
                 (int)_org__PasswordFormat, typeof(int));
-			serInfo.SetValue("PasswordFormat", this,
-                _fld__PasswordFormat,
-                _org__PasswordFormat, typeof(int));
 			serInfo.SetValue("PasswordSalt", this,
                 _fld__PasswordSalt,
                 _org__PasswordSalt, typeof(string));
@@ -1075,6 +1072,7 @@ namespace Telerik.DataAccess.AspnetProviders
 		/// </summary>
 		public User(Application app, string username, Guid userId)
 		{
+			OdbClassHelper.ContructClass(this);
 			if (userId != Guid.Empty)
 			{
 				this.UserId = userId;
@@ -1124,11 +1122,10 @@ namespace Telerik.DataAccess.AspnetProviders
 			this.PasswordSalt = passwordSalt;
 			this.PasswordFormat = passwordFormat;
 			// LastPasswordChangedDate is stamped only when the user is not in the Created state. A
-			// new user keeps whatever date it already has. The stamp uses local time, while
-			// CreationDate is set in UTC.
+			// new user keeps whatever date it already has. The stamp is in UTC, as CreationDate is.
 			if (((IOdbClass)this).CurrentState != OdbObjectStates.Created)
 			{
-				this.LastPasswordChangedDate = DateTime.Now;
+				this.LastPasswordChangedDate = DateTime.UtcNow;
 			}
 		}
 

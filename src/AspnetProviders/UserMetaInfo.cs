@@ -427,7 +427,6 @@ namespace  Telerik.DataAccess.AspnetProviders
 		    serInfo.SetValue("UserId", this, GuidValueAttribute.ValueToDS(this._fld__UserId), GuidValueAttribute.ValueToDS(this._org__UserId), typeof (System.Guid));
 		    serInfo.SetValue("PropertyName", this, this._fld__PropertyName, this._org__PropertyName, typeof (string));
 		    serInfo.SetValue("ValueType", this, (int) this._fld__ValueType, (int) this._org__ValueType, typeof (int));
-		    serInfo.SetValue("ValueType", this, this._fld__ValueType, this._org__ValueType, typeof (int));
 		    serInfo.SetValue("Text", this, this._fld__Text, this._org__Text, typeof (string));
 		    serInfo.SetValue("DateTime", this, DateValueAttribute.ValueToDS(this._fld__DateTime), DateValueAttribute.ValueToDS(this._org__DateTime), typeof (System.DateTime));
 		    serInfo.SetValue("Integer", this, IntegerValueAttribute.ValueToDS(this._fld__Integer), IntegerValueAttribute.ValueToDS(this._org__Integer), typeof (int));

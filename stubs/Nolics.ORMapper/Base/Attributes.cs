@@ -313,7 +313,6 @@ namespace Nolics.ORMapper.Base
     {
         None,
         Equal,
-        Equals,
         Attr,
         Like,
         GreaterThan,
