@@ -28,7 +28,7 @@ namespace Telerik.DataAccess.Tests
             {
                 new object[] { "Nickname", typeof(string), true }, new object[] { "Age", typeof(int), false },
                 new object[] { "Newsletter", typeof(bool), false }, new object[] { "Rating", typeof(double), false },
-                new object[] { "Birthday", typeof(DateTime), false }
+                new object[] { "Birthday", typeof(DateTime), false }, new object[] { "Tags", typeof(string[]), false }
             })
             {
                 SettingsProperty property = new SettingsProperty((string)p[0]);
@@ -76,7 +76,7 @@ namespace Telerik.DataAccess.Tests
         {
             TempDatabase.AddUsers(profiles.Application, "ann");
             DateTime birthday = new DateTime(1995, 5, 17, 8, 30, 0);
-            Save("ann", true, "Nickname", "Annie", "Age", 31, "Newsletter", true, "Rating", 4.5, "Birthday", birthday);
+            Save("ann", true, "Nickname", "Annie", "Age", 31, "Newsletter", true, "Rating", 4.5, "Birthday", birthday, "Tags", new[] { "a", "b" });
 
             SettingsPropertyValueCollection loaded = Load("ann");
             Assert.Equal("Annie", loaded["Nickname"].PropertyValue);
@@ -84,6 +84,7 @@ namespace Telerik.DataAccess.Tests
             Assert.Equal(true, loaded["Newsletter"].PropertyValue);
             Assert.Equal(4.5, loaded["Rating"].PropertyValue);
             Assert.Equal(birthday, loaded["Birthday"].PropertyValue);
+            Assert.Equal(new[] { "a", "b" }, (string[])loaded["Tags"].PropertyValue);
         }
 
         [Fact]

@@ -42,6 +42,9 @@ namespace Telerik.DataAccess.Tests
             Assert.False(roles.DeleteRole("Admins", true));
             Assert.False(roles.RoleExists("Admins"));
             Assert.Equal(new[] { "Editors" }, roles.GetAllRoles());
+
+            roles.ApplicationName = Guid.NewGuid().ToString();
+            Assert.Empty(roles.GetAllRoles());
         }
 
         [Fact]

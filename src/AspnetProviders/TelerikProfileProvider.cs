@@ -217,7 +217,9 @@ namespace Telerik.DataAccess.AspnetProviders {
                                 UserMetaInfo metaInfo = userProfile.MetaData_static[i];
                                 SettingsPropertyValue p = svc[metaInfo.PropertyName];
                                 if (p != null)
-                                    p.PropertyValue = metaInfo.Value;
+                                    p.PropertyValue = metaInfo.ValueType == MetaValueTypes.Text && p.Property.PropertyType != typeof(string)
+                                        ? Deserialize(p, metaInfo.Text)
+                                        : metaInfo.Value;
                             }
                             tr.Commit();
                         } catch {
@@ -695,8 +697,10 @@ namespace Telerik.DataAccess.AspnetProviders {
             }
 
             set {
-                if (_AppName != value)
+                if (_AppName != value) {
                     _AppName = value;
+                    _application = null;
+                }
             }
         }
 

@@ -89,8 +89,10 @@ namespace Telerik.DataAccess.AspnetProviders {
             }
 
             set {
-                if (_AppName != value)
+                if (_AppName != value) {
                     _AppName = value;
+                    _application = null;
+                }
             }
         }
 
