@@ -24,6 +24,11 @@ namespace Telerik.DataAccess
         /// are not replayed.
         /// </summary>
         private DateTime lastCheck = DateTime.UtcNow;
+        /// <summary>
+        /// The time stamped on this server's latest own event, which the poller does not send back
+        /// to it.
+        /// </summary>
+        private DateTime lastOwnChange;
 
         #endregion
 
@@ -61,13 +66,14 @@ namespace Telerik.DataAccess
         /// <param name="eventHash"></param>
         /// <param name="sender">The <see cref="ProviderBase"/> that notifies</param>
         /// <param name="e">An <see cref="EventArgs"/> object that represents the event arguments</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         protected override bool OnNotifying(int eventHash, System.Configuration.Provider.ProviderBase sender, ExecutedEventArgs e)
         {
-            // Moving lastCheck forward on a local write keeps the poller from sending this
-            // server's own event back to it; it can also skip events from other servers stamped
-            // earlier.
-            this.lastCheck = DateTime.UtcNow;
-            this.UpdateDatabase(eventHash, e.CommandName, e.ItemID, e.ItemType.FullName, this.lastCheck, false);
+            // lastCheck stays where it is, so events from other servers that are not yet polled
+            // still arrive; the poller knows this server's own event by its stamp. The type is
+            // stored with its assembly, so that other servers can resolve it.
+            this.lastOwnChange = DateTime.UtcNow;
+            this.UpdateDatabase(eventHash, e.CommandName, e.ItemID, e.ItemType.AssemblyQualifiedName, this.lastOwnChange, false);
             return base.OnNotifying(eventHash, sender, e);
         }
 
@@ -76,23 +82,27 @@ namespace Telerik.DataAccess
         /// </summary>
         /// <param name="sender">The <see cref="Object"/> that notifies</param>
         /// <param name="e">An <see cref="EventArgs"/> object that represents the event arguments</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         protected virtual void timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // Loads the dependency rows that changed after lastCheck.
             GetCacheDependency persister = new GetCacheDependency();
             persister.Provider = this.dbProvider;
             persister.LastCheck = this.lastCheck;
+            // Taken before the load, so rows committed while the query runs are picked up by
+            // the next poll.
+            DateTime checkedAt = DateTime.UtcNow;
             persister.LoadAll();
 
-            // Set after the load, so rows committed between the query and this line are never
-            // picked up.
-            this.lastCheck = DateTime.UtcNow;
+            this.lastCheck = checkedAt;
             foreach (PersistedCacheDependency dep in persister)
             {
                 // Custom events are saved to the table but are not sent back through Notify here;
                 // they go to the CustomEvent subscribers instead.
                 if (!dep.IsCustomEvent)
                 {
+                    if (dep.DateChanged == this.lastOwnChange)
+                        continue;
                     // Type.GetType is called without throwing, so an unresolved type name is
                     // passed on as null.
                     Notify(dep.EventHash, null, new ExecutedEventArgs(dep.EventName, dep.ObjectID, Type.GetType(dep.ObjectType, false)));

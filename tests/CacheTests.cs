@@ -42,10 +42,19 @@ namespace Telerik.DataAccess.Tests
         [Fact]
         public void EventReachesTheOtherServerOnce()
         {
-            Guid id = Guid.NewGuid();
-            serverA.Notifying(id.GetHashCode(), null, new ExecutedEventArgs("Updated", id, typeof(Role)));
+            // Server C polls first after a second, so its own event is written before it reads A's.
+            DatabaseCacheDependencyHandler serverC = new DatabaseCacheDependencyHandler(1000, "Tests");
+            List<Guid> cacheC = new List<Guid>();
+            Guid id = Guid.NewGuid(), local = Guid.NewGuid();
+            Type heard = null;
+            serverC.LocalCacheNotified += delegate(object sender, ExecutedEventArgs e) { lock (cacheC) cacheC.Add(e.ItemID); if (e.ItemID == id) heard = e.ItemType; };
+            serverA.Notifying(id.GetHashCode(), null, new ExecutedEventArgs("Updated", id, typeof(CacheTests)));
+            serverC.Notifying(local.GetHashCode(), null, new ExecutedEventArgs("Updated", local, typeof(Role)));
             Assert.Equal(1, Arrivals(cacheB, id));
             Assert.Equal(1, Count(cacheA, id));
+            Assert.Equal(1, Arrivals(cacheC, id));
+            Assert.Equal(1, Count(cacheC, local));
+            Assert.Equal(typeof(CacheTests), heard);
         }
 
         [Fact]
@@ -71,7 +80,7 @@ namespace Telerik.DataAccess.Tests
             probe.EventName = "Updated";
             PersistedCacheDependency stored = (PersistedCacheDependency)OdbClass.LoadByPrimaryKey(probe, NolicsHelper.SetConnection("Tests"), ObDataCache.Current);
             Assert.Equal(later, stored.ObjectID);
-            Assert.Equal(typeof(User).FullName, stored.ObjectType);
+            Assert.Equal(typeof(User).AssemblyQualifiedName, stored.ObjectType);
         }
     }
 }
