@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Globalization;
@@ -25,9 +26,9 @@ namespace Telerik.DataAccess
 		private static readonly object _lock = new object();
 		/// <summary>
 		/// Caches driver constructors by "ASSEMBLY:DRIVER" in upper case, so reflection runs once
-		/// for each driver.
+		/// for each driver. It is read outside the lock, so it is a concurrent dictionary.
 		/// </summary>
-		private static readonly Dictionary<string, ConstructorInfo> _constructors = new Dictionary<string, ConstructorInfo>();
+		private static readonly ConcurrentDictionary<string, ConstructorInfo> _constructors = new ConcurrentDictionary<string, ConstructorInfo>();
 		private const char startLang = (char)1;
 		private const char startText = (char)2;
 		private const char endText = (char)3;

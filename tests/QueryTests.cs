@@ -73,9 +73,9 @@ namespace Telerik.DataAccess.Tests
 
         /// <summary>
         /// Users whose name starts with 'a', or anonymous users whose name ends with 'z', of one
-        /// application: (c1 AND c2) OR (c3 AND c4 AND c5), ordered by name; the page is the 2nd and 3rd.
+        /// application: (c1 AND c2) OR (c3 AND c4 AND c5), ordered by name; the page is two from fromElement on.
         /// </summary>
-        private static int LoadPage(TempDatabase db, Application app, List<string> page)
+        private static int LoadPage(TempDatabase db, Application app, List<string> page, int fromElement = 1)
         {
             PagingQuery<User> query = new PagingQuery<User>();
             query.Provider = db.Provider;
@@ -86,7 +86,7 @@ namespace Telerik.DataAccess.Tests
             query.AndCondition("Application.LoweredApplicationName", QueryCondition.Equal, "shop");
             query.OrderBy = "UserName";
             int total;
-            query.Load(2, 1, out total);
+            query.Load(2, fromElement, out total);
             page.AddRange(UserNames(query));
             return total;
         }
@@ -108,14 +108,17 @@ namespace Telerik.DataAccess.Tests
         }
 
         [Fact]
-        public void PagingQueryOnAPlainProviderReportsOneMoreThanThePage()
+        public void PagingQueryOnAPlainProviderCountsThroughThePageAndOneMore()
         {
             using (TempDatabase db = new TempDatabase())
             {
-                Application app = Populate(db, "Shop", new[] { "amy", "abe", "al", "ava" });
+                Application app = Populate(db, "Shop", new[] { "amy", "abe", "al", "ava", "ali" });
                 List<string> page = new List<string>();
-                Assert.Equal(3, LoadPage(db, app, page));
-                Assert.Equal(new[] { "al", "amy" }, page);
+                Assert.Equal(4, LoadPage(db, app, page));
+                Assert.Equal(new[] { "al", "ali" }, page);
+                page.Clear();
+                Assert.Equal(5, LoadPage(db, app, page, 4));
+                Assert.Equal(new[] { "ava" }, page);
             }
         }
     }

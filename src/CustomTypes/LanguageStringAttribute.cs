@@ -90,7 +90,7 @@ namespace Telerik.DataAccess.CustomTypes
 
                 // An empty line marks an escaped newline inside the text: it joins the line two
                 // ahead and skips both lines.
-                while (index + 1 < splitted.Length && splitted[index + 1].Length == 0)
+                while (index + 2 < splitted.Length && splitted[index + 1].Length == 0)
                 {
                     lang.Text = lang.Text + "\n" + splitted[index + 2];
                     index = index + 2;

@@ -46,7 +46,7 @@ namespace Telerik.DataAccess.Providers
 
                     // The first table sets the query type; any later table of another type clears
                     // it for good, so grouping happens only when all tables share one type.
-                    if (type == null)
+                    if (queries.Tables.IndexOf(queryDef) == 0)
                         type = qType;
                     else if (type != qType)
                         type = null;

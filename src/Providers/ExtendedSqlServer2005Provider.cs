@@ -61,7 +61,7 @@ namespace Telerik.DataAccess.Providers
                     OdbQueryInfo dbqueryInfo = OdbClassManager.GetQueryInfo(queryData.TableName, true);
                     // oneForLoad stays set only while every table maps to the same query info; a
                     // mix clears it, and group post-processing is then skipped.
-                    if (oneForLoad == null)
+                    if (queries.Tables.IndexOf(queryData) == 0)
                     {
                         oneForLoad = dbqueryInfo;
                     }

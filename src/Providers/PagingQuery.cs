@@ -278,9 +278,10 @@ namespace Telerik.DataAccess.Providers
                 lastLoaded = elements < maxElements;
                 if (totalRows < 0)
                 {
-                    // Without a real count, a value one past the page size lets a pager still
-                    // offer a next page. For example, maxElements 20 reports 21.
-                    totalRows = maxElements + 1;
+                    // Without a real count, the rows up to the end of this page are reported, and
+                    // one more unless this was the last page, so a pager can still offer the next
+                    // page. For example, a full first page of 20 reports 21.
+                    totalRows = fromElement + elements + (lastLoaded ? 0 : 1);
                 }
             }
             finally
