@@ -37,15 +37,11 @@ namespace Nolics.ORMapper.Base
         private readonly List<string> names = new List<string>();
         private readonly Dictionary<string, object[]> values = new Dictionary<string, object[]>();
 
-        /// <summary>A column written twice keeps the later values; an enumeration is stored as its int.</summary>
+        /// <summary>A column written twice keeps the later values.</summary>
         public void SetValue(string name, object obj, object value, object orgValue, Type type)
         {
             if (!values.ContainsKey(name))
                 names.Add(name);
-            if (value is Enum)
-                value = Convert.ToInt32(value);
-            if (orgValue is Enum)
-                orgValue = Convert.ToInt32(orgValue);
             values[name] = new object[] { value, orgValue, type };
         }
 
