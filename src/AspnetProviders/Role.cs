@@ -151,7 +151,7 @@ namespace Telerik.DataAccess.AspnetProviders {
         }
 
         [LinkTo(LinkFields = "ApplicationId",
-            Indexed = true, Constraint = ConstraintModes.Restrict)]
+            Indexed = true, Constraint = ConstraintModes.Restricted)]
         public virtual Application Application
         {
             get

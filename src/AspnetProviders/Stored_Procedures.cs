@@ -21,7 +21,7 @@ namespace Telerik.DataAccess.AspnetProviders
         }
 
         [GuidValue()]
-        [QueryCondition(QueryCondition.Attr, ConditionField = "ApplicationId")]
+        [QueryCondition(QueryCondition.Equal, ConditionField = "ApplicationId")]
         public virtual Guid Application
         {
             get
@@ -38,7 +38,7 @@ namespace Telerik.DataAccess.AspnetProviders
         /// Matched against the LoweredRoleName column; the setter stores the name unchanged, so it
         /// is compared exactly as passed.
         /// </summary>
-        [QueryCondition(QueryCondition.Attr, ConditionField = "LoweredRoleName")]
+        [QueryCondition(QueryCondition.Equal, ConditionField = "LoweredRoleName")]
         [StringValue(Length = 250)]
         public virtual string RoleName
         {
@@ -103,7 +103,7 @@ namespace Telerik.DataAccess.AspnetProviders
         {
         }
 
-        [QueryCondition(QueryCondition.Attr, ConditionField = "ApplicationId")]
+        [QueryCondition(QueryCondition.Equal, ConditionField = "ApplicationId")]
         [GuidValue()]
         public virtual Guid Application
         {

@@ -84,7 +84,7 @@ namespace Telerik.DataAccess.AspnetProviders
 		OdbObjectStates IOdbClass.CurrentState { get { return nn_state; } }
 		Transaction IOdbClass.CurrentTransaction { get { return nn_transaction; } }
 
-		[NControlProperty(NControlPropertyTypes.Primary)]
+		[NControlProperty(NControlPropertyTypes.PrimaryKey)]
 		[GuidValue]
 		public virtual Guid UserId
 		{

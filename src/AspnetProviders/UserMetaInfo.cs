@@ -308,7 +308,7 @@ namespace  Telerik.DataAccess.AspnetProviders
 			}
 		}
 		
-		[LinkToAttribute(LinkFields = "UserId", NonLazy = true, Constraint = default(ConstraintModes), Indexed = false)]
+		[LinkToAttribute(LinkFields = "UserId", NonLazy = true, Constraint = ConstraintModes.None, Indexed = false)]
 		public virtual Profile Parent
 		{
 			get

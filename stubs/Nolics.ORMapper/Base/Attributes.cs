@@ -33,7 +33,6 @@ namespace Nolics.ORMapper.Base
     {
         Choice,
         Control,
-        Primary,
         PrimaryKey
     }
 
@@ -69,8 +68,6 @@ namespace Nolics.ORMapper.Base
         None,
         /// <summary>The linked object can't be deleted while rows link to it.</summary>
         Restricted,
-        /// <summary>The same as Restricted.</summary>
-        Restrict,
         /// <summary>The linked object deletes the rows itself.</summary>
         OwnDelete
     }
@@ -313,7 +310,6 @@ namespace Nolics.ORMapper.Base
     {
         None,
         Equal,
-        Attr,
         Like,
         GreaterThan,
         LessOrEqual,

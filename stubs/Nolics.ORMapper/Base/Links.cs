@@ -80,11 +80,11 @@ namespace Nolics.ORMapper.Base
                 Fill(found);
         }
 
-        /// <summary>Refuses to delete the parent while objects link to it through a Restricted or Restrict link.</summary>
+        /// <summary>Refuses to delete the parent while objects link to it through a Restricted link.</summary>
         public void CheckDelete(ObKey fk, string linkProperty)
         {
             LinkToAttribute link = (LinkToAttribute)FieldValueAttribute.GetValueType(typeof(T), linkProperty);
-            if ((link.Constraint == ConstraintModes.Restricted || link.Constraint == ConstraintModes.Restrict)
+            if (link.Constraint == ConstraintModes.Restricted
                 && LoadLinked(fk, linkProperty).Count > 0)
             {
                 throw new NolnetException("errRestricted", "{0} can't be deleted while {1} objects link to it.",
