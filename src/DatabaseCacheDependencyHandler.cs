@@ -17,7 +17,7 @@ namespace Telerik.DataAccess
         /// <summary>
         /// Holds subscribers to CustomEvent, which is only added to or removed from here.
         /// </summary>
-        private EventHandler h;
+        private EventHandler customEventHandlers;
         private Nolics.ORMapper.Base.OdbDataProvider dbProvider;
         /// <summary>
         /// Starts at construction time, so events written to the table before this instance existed
@@ -107,9 +107,9 @@ namespace Telerik.DataAccess
                     // passed on as null.
                     Notify(dep.EventHash, null, new ExecutedEventArgs(dep.EventName, dep.ObjectID, Type.GetType(dep.ObjectType, false)));
                 }
-                else if (h != null)
+                else if (customEventHandlers != null)
                 {
-                    h(this, new ExecutedEventArgs(dep.EventName, dep.ObjectID, Type.GetType(dep.ObjectType, false)));
+                    customEventHandlers(this, new ExecutedEventArgs(dep.EventName, dep.ObjectID, Type.GetType(dep.ObjectType, false)));
                 }
             }
         }
@@ -124,15 +124,15 @@ namespace Telerik.DataAccess
             dep.EventHash = eventHash;
             dep.EventName = eventName;
             // The primary key is built from EventHash and EventName on the probe object.
-            PersistedCacheDependency dep1 = (PersistedCacheDependency)OdbClass.LoadByPrimaryKey(dep, this.dbProvider, ObDataCache.Current);
+            PersistedCacheDependency existing = (PersistedCacheDependency)OdbClass.LoadByPrimaryKey(dep, this.dbProvider, ObDataCache.Current);
             Transaction transaction = new Transaction();
-            if (dep1 == null)
+            if (existing == null)
             {
                 transaction.Create(dep, this.dbProvider);
             }
             else
             {
-                dep = dep1;
+                dep = existing;
                 transaction.Join(dep);
             }
             dep.ObjectID = objectID;
@@ -162,9 +162,9 @@ namespace Telerik.DataAccess
         public event EventHandler CustomEvent
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { h += value; }
+            add { customEventHandlers += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { h -= value; }
+            remove { customEventHandlers -= value; }
         }
 
         #endregion

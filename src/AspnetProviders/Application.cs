@@ -37,7 +37,7 @@ namespace Telerik.DataAccess.AspnetProviders {
       
       private string _org__Description;
       
-      private PropertyChangedEventHandler b;
+      private PropertyChangedEventHandler PropertyChanged_DECL;
    
       internal User CreateUser(string username, Guid userId, Transaction tran)
       {
@@ -401,16 +401,16 @@ namespace Telerik.DataAccess.AspnetProviders {
          // Synchronized add and remove let handlers be attached from several threads.
          [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
          add {
-            b = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(b, value)));
+            PropertyChanged_DECL = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(PropertyChanged_DECL, value)));
          }
          [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
          remove {
-            b = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(b, value)));
+            PropertyChanged_DECL = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(PropertyChanged_DECL, value)));
          }
       }
       
       public virtual void FirePropertyChanged(string propertyName) {
-         OdbClassHelper.PropertyChanged(b, this, propertyName);
+         OdbClassHelper.PropertyChanged(PropertyChanged_DECL, this, propertyName);
       }
       
       ObKey IOdbClass.GetPrimaryKey() {

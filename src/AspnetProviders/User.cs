@@ -1105,11 +1105,11 @@ namespace Telerik.DataAccess.AspnetProviders
 		/// Nothing here checks whether the user is already in the role. This user's Application
 		/// must be resolvable.
 		/// </summary>
-		public void AddRole(Role roles, Transaction trans)
+		public void AddRole(Role role, Transaction trans)
 		{
 			UsersInRole roleUser = new UsersInRole();
 			roleUser.UserId = this.UserId;
-			roleUser.RoleId = roles.RoleId;
+			roleUser.RoleId = role.RoleId;
 			trans.Create(roleUser, this.Application.OdbProvider);
 		}
 
@@ -1197,8 +1197,7 @@ namespace Telerik.DataAccess.AspnetProviders
 				// Any date after DateTime.MinValue but before year 1753 is reset to
 				// DateTime.MinValue before saving. MinValue itself is left alone, so an unset date
 				// stays as it is. Example: 1700-01-01 becomes 0001-01-01, and 1753-01-01 is kept.
-				// The same rule is repeated below for every date column except the two on lines
-				// 1045 and 1046.
+				// The same rule is repeated below for every date column.
 				if (this.LastActivityDate.Year < 1753 && this.LastActivityDate > DateTime.MinValue)
 				{
 					this.LastActivityDate = DateTime.MinValue;

@@ -55,16 +55,16 @@ namespace Telerik.DataAccess.CustomTypes
                 return DateTime.MinValue;
             }
 
-            DateTime value1 = (DateTime)value;
-            if (value1.Year > 1753)
+            DateTime date = (DateTime)value;
+            if (date.Year > 1753)
             {
                 // Values stored as UTC come back as local time for the business object.
-                return value1.ToLocalTime();
+                return date.ToLocalTime();
             }
             else
             {
                 // Old dates are returned unchanged and are not converted.
-                return value1;
+                return date;
             }
         }
 

@@ -58,14 +58,14 @@ namespace Telerik.DataAccess.CustomTypes
                 return DateTime.MinValue;
             }
 
-            DateTime value1 = (DateTime)value;
-            if (value1.Year > 1753)
+            DateTime date = (DateTime)value;
+            if (date.Year > 1753)
             {
-                return value1.ToLocalTime();
+                return date.ToLocalTime();
             }
             else
             {
-                return value1;
+                return date;
             }
         }
 

@@ -48,7 +48,7 @@ namespace Telerik.DataAccess.Providers
 
         protected override DataRow FillQueryParameters(DataTable dtQuery)
         {
-            DataRow tmp = dtQuery.NewRow();
+            DataRow parameters = dtQuery.NewRow();
             int i = 0;
 
             DataColumn dtCol = null;
@@ -59,21 +59,21 @@ namespace Telerik.DataAccess.Providers
                     i++;
 
                     dtCol = GetColumn(dtQuery, string.Format("$cond_type{0}", i), typeof(string));
-                    tmp[dtCol] = curCond.Condition.ToString();
+                    parameters[dtCol] = curCond.Condition.ToString();
 
                     dtCol = GetColumn(dtQuery, string.Format("$cond_or{0}", i), typeof(bool));
                     // The first condition never starts an OR set, whatever was passed.
-                    tmp[dtCol] = i > 1 && curCond.ConditionOr;
+                    parameters[dtCol] = i > 1 && curCond.ConditionOr;
 
                     dtCol = GetColumn(dtQuery, string.Format("$cond_property{0}", i), typeof(string));
-                    tmp[dtCol] = curCond.Path;
+                    parameters[dtCol] = curCond.Path;
 
                     if ((curCond.Condition != QueryCondition.None) && (curCond.Condition != QueryCondition.SubClass))
                     {
                         // The parameter column type follows the value's runtime type; a column
                         // that already exists keeps its first type.
                         dtCol = GetColumn(dtQuery, string.Format("p{0}", i), curCond.ConditionValue.GetType());
-                        tmp[dtCol] = curCond.ConditionValue;
+                        parameters[dtCol] = curCond.ConditionValue;
                     }
                 }
             }
@@ -81,26 +81,26 @@ namespace Telerik.DataAccess.Providers
             dtCol = GetColumn(dtQuery, "$orderBy", typeof(string));
             if ((orderBy != null) && (orderBy.Length > 0))
             {
-                tmp[dtCol] = orderBy;
+                parameters[dtCol] = orderBy;
             }
             else
             {
                 // An empty string is written rather than leaving the column null.
-                tmp[dtCol] = "";
+                parameters[dtCol] = "";
             }
 
             if (History)
             {
                 dtCol = GetColumn(dtQuery, "$History", typeof(bool));
-                tmp[dtCol] = true;
+                parameters[dtCol] = true;
             }
 
             if (group != null)
             {
                 dtCol = GetColumn(dtQuery, "$group", typeof(string));
-                tmp[dtCol] = group;
+                parameters[dtCol] = group;
             }
-            return tmp;
+            return parameters;
         }
 
         /// <summary>
