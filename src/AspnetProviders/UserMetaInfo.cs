@@ -475,7 +475,6 @@ namespace  Telerik.DataAccess.AspnetProviders
 		{
 		    if (this.PropertyName != null && this.PropertyName.Length > 50)
 		        throw new LengthException("PropertyName", 50);
-		        string _fld = this.Text;
 		}
 	
 		void IOdbClass.Join(Transaction tran)

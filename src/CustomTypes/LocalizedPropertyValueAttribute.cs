@@ -48,15 +48,15 @@ namespace Telerik.DataAccess.CustomTypes
             /// </summary>
             public override void InitializePhase(GeneratorPhase phase, IGenerateReport report)
             {
-                GeneratorPhase ph = phase as BeforeReturnValue;
-                if (ph != null)
+                BeforeReturnValue beforeReturnValue = phase as BeforeReturnValue;
+                if (beforeReturnValue != null)
                 {
-                    this.GetValue(ph as BeforeReturnValue);
+                    this.GetValue(beforeReturnValue);
                 }
-                ph = phase as BeforeSetValue;
-                if (ph != null)
+                BeforeSetValue beforeSetValue = phase as BeforeSetValue;
+                if (beforeSetValue != null)
                 {
-                    this.SetValue(ph as BeforeSetValue);
+                    this.SetValue(beforeSetValue);
                 }
                 base.InitializePhase(phase, report);
             }

@@ -130,8 +130,7 @@ namespace Telerik.DataAccess.Providers
             {
                 mode = SQLBlockBuilder.SQLBlockModes.SelectOrExistsType;
              
-                IDataReader tmp = EmitQuery(context, queryData, maxRows, group, out totalCount);
-                return tmp;
+                return EmitQuery(context, queryData, maxRows, group, out totalCount);
             }
         }
 
@@ -237,19 +236,17 @@ namespace Telerik.DataAccess.Providers
             EmitCustomWhere(context, hadFirst, queryData);
             EmitEndQuery(context, queryData, maxRows, groupName);
 
-            IDataReader temp = EndStatement(
+            IDataReader reader = EndStatement(
                 (queryData != null) ? new SQLCommandEventArgs(SQLCommandTypes.ExecuteQueryCommand, CurrentCommand, dbqueryInfo) : null,
                 queryData);
+            int count = 0;
+            if (reader.Read())
             {
-                int count = 0;
-                if (temp.Read())
-                {
-                    // The cast assumes the driver returns count(*) as a 32-bit int.
-                    count = (int)temp[0];
-                }
-                temp.Close();
-                return count;
-            }                
+                // The cast assumes the driver returns count(*) as a 32-bit int.
+                count = (int)reader[0];
+            }
+            reader.Close();
+            return count;
         }
 
         /// <summary>
